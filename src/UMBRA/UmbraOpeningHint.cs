@@ -82,7 +82,7 @@ namespace Umbra
                     if (i == 4 && level.disableWait) continue;
                     UmbraBoard copy = node.state.CopyForHint();
                     var result = i == 4 ? copy.Wait() : copy.Move(Directions[i]);
-                    if (result == UmbraBoard.MoveResult.Invalid || copy.Dead) continue;
+                    if (result == UmbraBoard.Result.Blocked || copy.Dead) continue;
                     char first = node.first == 0 ? Actions[i] : node.first;
                     if (copy.Won)
                     {
