@@ -78,7 +78,7 @@ namespace UnityEngine
         /// <summary>The scenes in the build, and who builds a scene's objects as its scene file would hold them.</summary>
         public static readonly List<string> BuildScenes = new List<string>();
         public static Action<string> SceneBuilder;
-        public static string PrefsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UMBRA", "prefs.json");
+        public static string PrefsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "UMBRA", "prefs.json");
         public static bool QuitRequested;
         public static bool LoadPending => pendingScene != null;
 
