@@ -1,0 +1,69 @@
+using Umbra;
+using UmbraPlayer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Umbra.Tests.MenuTests;
+
+namespace Umbra.Tests
+{
+    public class LevelSceneTests
+    {
+        static void Open(string level) { Start(); SceneManager.LoadScene(level); Player.Frame(); }
+        static void Keys(params KeyCode[] keys) { foreach (KeyCode key in keys) { Player.Key(key); Player.Wait(.3f); } }
+        static Vector3 Robot() { return Object.FindFirstObjectByType<UmbraRobotWheels>().transform.position; }
+
+        [Fact]
+        public void WinningRecordsTheResultAndLoadsTheNextLevelThenTheMenuAfterTheLast()
+        {
+            Open(Level01);
+            Keys(KeyCode.D, KeyCode.RightArrow);
+            Assert.NotNull(Player.Label("Уровень пройден"));
+            Assert.Contains("win", Player.Cues);
+            Player.Wait(1.6f);
+            Assert.Equal(Level02, Player.Scene);
+            UmbraJourneyProgress progress = UmbraMainMenu.ReadProgress();
+            Assert.Equal(Level01, progress.lastPlayedScene);
+            Assert.Equal(Level02, progress.resumeScene);
+            Assert.Equal(2, progress.results.Find(r => r.level == Level01).turns);
+            SceneManager.LoadScene(Level03);
+            Player.Frame();
+            Keys(KeyCode.W, KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.A, KeyCode.UpArrow);
+            Player.Wait(1.6f);
+            Assert.Equal(UmbraMainMenu.ScenePath, Player.Scene);
+            Assert.Equal(6, UmbraMainMenu.ReadProgress().results.Find(r => r.level == Level03).turns);
+        }
+
+        [Fact]
+        public void OverheatingShowsOnScreenRRestartsAndZUndoesAMove()
+        {
+            Open(Level01);
+            Keys(KeyCode.DownArrow);
+            Assert.NotNull(Player.Label("Робот перегрелся на солнце"));
+            Player.Wait(1);
+            Assert.Contains("first_polomka", Player.Cues);
+            Keys(KeyCode.Z);
+            Assert.NotNull(Player.Label("Время: 0,1 лунных суток"));
+            Keys(KeyCode.R);
+            Assert.Null(Player.Label("Робот перегрелся на солнце"));
+            Assert.True(Robot() == new Vector3(1, 0, 2));
+            Assert.NotNull(Player.Label("Дальше: Вправо"));
+            Keys(KeyCode.D);
+            Assert.True(Robot() == new Vector3(2, 0, 2));
+            Keys(KeyCode.Z);
+            Assert.True(Robot() == new Vector3(1, 0, 2));
+            Assert.NotNull(Player.Label("Время: 0,0 лунных суток"));
+        }
+
+        [Fact]
+        public void EscapeLeavesForTheMenuWithTheLevelAsTheResumePoint()
+        {
+            Open(Level02);
+            Keys(KeyCode.W);
+            Player.Key(KeyCode.Escape);
+            Assert.Equal(UmbraMainMenu.ScenePath, Player.Scene);
+            Assert.Equal(Level02, UmbraMainMenu.ReadProgress().resumeScene);
+            Assert.True(Player.Label("Продолжить").enabled);
+        }
+    }
+}
