@@ -48,7 +48,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public int layer;
 
-        public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] types) : this(name, false, Array.IndexOf(types, typeof(RectTransform)) >= 0)
         {
             StandIn.roots.Add(this);
@@ -237,7 +236,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return InverseTransformVector(p - position); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 InverseTransformVector(Vector3 v)
         { Vector3 s = lossyScale, local = Quaternion.Inverse(rotation) * v; return new Vector3(local.x / s.x, local.y / s.y, local.z / s.z); }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public Color32[] colors32 = new Color32[0];
         public Bounds bounds { get; private set; }
         public Vector3[] vertices { get { return (Vector3[])vertexArray.Clone(); } set { vertexArray = (Vector3[])value.Clone(); } }
-        public Vector3[] normals => (Vector3[])normalArray.Clone();
         public int[] triangles { get { return (int[])triangleArray.Clone(); } set { triangleArray = (int[])value.Clone(); RecalculateBounds(); } }
         public void MarkDynamic() { }
         public void Clear() { vertexArray = normalArray = new Vector3[0]; triangleArray = new int[0]; uv = new Vector2[0]; colors32 = new Color32[0]; }

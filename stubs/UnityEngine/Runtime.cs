@@ -212,7 +212,6 @@ namespace UnityEngine.SceneManagement
     {
         public readonly string path;
         public Scene(string path) { this.path = path; }
-        public string name => System.IO.Path.GetFileNameWithoutExtension(path);
     }
 
     public static class SceneManager
