@@ -20,12 +20,13 @@ namespace Umbra.Tests
             Keys(KeyCode.D, KeyCode.RightArrow);
             Assert.NotNull(Player.Label("Уровень пройден"));
             Assert.Contains("win", Player.Cues);
-            Player.Wait(1.6f);
-            Assert.Equal(Level02, Player.Scene);
             UmbraJourneyProgress progress = UmbraMainMenu.ReadProgress();
             Assert.Equal(Level01, progress.lastPlayedScene);
             Assert.Equal(Level02, progress.resumeScene);
             Assert.Equal(2, progress.results.Find(r => r.level == Level01).turns);
+            Assert.Equal(Level01, Player.Scene);
+            Player.Wait(1.6f);
+            Assert.Equal(Level02, Player.Scene);
             SceneManager.LoadScene(Level03);
             Player.Frame();
             Keys(KeyCode.W, KeyCode.S, KeyCode.S, KeyCode.S, KeyCode.A, KeyCode.UpArrow);

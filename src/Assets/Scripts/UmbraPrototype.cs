@@ -91,10 +91,10 @@ namespace Umbra
         static float Angle(UmbraToppleColumn column) { return column.Standing ? 0 : column.Leaning ? column.contactAngle : 90; }
         void Pose(float t)
         {
-            Vector3 to = Cell(board.Player);
-            robot.localPosition = Vector3.Lerp(robotFrom, to, t);
+            Vector3 was = robot.localPosition;
+            robot.localPosition = Vector3.Lerp(robotFrom, Cell(board.Player), t);
             robot.localRotation = Quaternion.LookRotation(new Vector3(-board.Facing.x, 0, -board.Facing.y));
-            wheels.SetDistance(distance + (to - robotFrom).magnitude * t);
+            wheels.SetDistance(distance += (robot.localPosition - was).magnitude);
             bool pushing = false;
             for (int i = 0; i < boxes.Count; i++)
             {
@@ -128,7 +128,18 @@ namespace Umbra
             UmbraAudio.Play("move");
             if (animation != null) StopCoroutine(animation);
             Begin(before); Refresh();
+            if (result == UmbraBoard.Result.Won) Record();
             StartCoroutine(animation = Animate(result));
+        }
+        // A win is stored as soon as the board reports it, with the next level as the resume point.
+        void Record()
+        {
+            UmbraJourneyProgress progress = UmbraMainMenu.ReadProgress();
+            progress.Record(path, board.Turns);
+            progress.lastPlayedScene = path;
+            progress.resumeScene = Resources.Load<UmbraLevelSequence>("UmbraLevelSequence").Next(path) ?? path;
+            PlayerPrefs.SetString(UmbraMainMenu.SaveKey, JsonUtility.ToJson(progress));
+            PlayerPrefs.Save();
         }
         IEnumerator Animate(UmbraBoard.Result result)
         {
@@ -138,7 +149,6 @@ namespace Umbra
                 yield return null;
             }
             Pose(1);
-            distance += (Cell(board.Player) - robotFrom).magnitude;
             animation = null;
             if (result == UmbraBoard.Result.Overheated || result == UmbraBoard.Result.Crushed)
             {
@@ -147,14 +157,8 @@ namespace Umbra
             }
             if (result != UmbraBoard.Result.Won) yield break;
             UmbraAudio.Play("win");
-            UmbraJourneyProgress progress = UmbraMainMenu.ReadProgress();
-            progress.Record(path, board.Turns);
-            string next = Resources.Load<UmbraLevelSequence>("UmbraLevelSequence").Next(path);
-            progress.lastPlayedScene = path;
-            progress.resumeScene = next ?? path;
-            PlayerPrefs.SetString(UmbraMainMenu.SaveKey, JsonUtility.ToJson(progress));
-            PlayerPrefs.Save();
             for (float time = 0; time < WinSeconds; time += Time.deltaTime) yield return null;
+            string next = Resources.Load<UmbraLevelSequence>("UmbraLevelSequence").Next(path);
             if (next != null) SceneManager.LoadScene(next);
             else UmbraMainMenu.Open(path, true);
         }
@@ -170,7 +174,7 @@ namespace Umbra
 
         void Key(KeyCode key)
         {
-            if (key == KeyCode.Escape) { UmbraMainMenu.Open(path, false); return; }
+            if (key == KeyCode.Escape) { UmbraMainMenu.Open(path, board.Won); return; }
             if (board.Won) return;
             if (key == KeyCode.R) { Restart(); return; }
             var before = new List<UmbraToppleColumn>(board.ToppleColumns);
@@ -185,7 +189,6 @@ namespace Umbra
         }
         void OnGUI()
         {
-            if (board == null) return;
             Event e = Event.current;
             if (e.type == EventType.KeyDown) { Key(e.keyCode); e.Use(); }
             var old = GUI.matrix; float scale = Mathf.Min(Screen.width / 1600f, Screen.height / 900f);
