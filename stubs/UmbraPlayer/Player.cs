@@ -2,7 +2,6 @@
 // the scenes of the build, builds each scene as its scene file would hold it, and runs frames on a 1600 x 900 screen.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 using System.Text;
 using Umbra;

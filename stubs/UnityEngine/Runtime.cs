@@ -87,6 +87,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Event> input = new List<Event>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
         internal static string pendingScene;
         internal static Scene activeScene;
         static Vector2 mouse;
@@ -141,12 +142,16 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Running()) if (Alive(b)) { GUI.Begin(); Send(b, "OnGUI"); }
         }
         static bool Alive(Behaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
+        // The behaviours on active objects in their execution order; Alive says which of them still run.
         static List<MonoBehaviour> Running()
         {
-            var list = new List<MonoBehaviour>(Find<MonoBehaviour>());
-            list.RemoveAll(b => !b.enabled);
-            int Order(MonoBehaviour b) { return b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0; }
-            return new List<MonoBehaviour>(System.Linq.Enumerable.OrderBy(list, Order));
+            int Order(MonoBehaviour b)
+            {
+                Type type = b.GetType();
+                if (!orders.TryGetValue(type, out int order)) orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+                return order;
+            }
+            return new List<MonoBehaviour>(System.Linq.Enumerable.OrderBy(Find<MonoBehaviour>(), Order));
         }
 
         internal static IEnumerable<T> Find<T>()
