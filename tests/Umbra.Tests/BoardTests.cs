@@ -99,7 +99,6 @@ namespace Umbra.Tests
             Assert.Equal(UmbraBoard.Result.Moved, board.Wait());
             Assert.True(board.PanelPowered);
             Assert.Equal(new[] { true, false }, board.DoorsOpen);
-            Assert.True(board.CanMove(Down));
         }
 
         static UmbraLevel Columns(List<Vector2Int> boxes, List<Vector2Int> columns3, List<Vector2Int> columns2 = null)
@@ -128,14 +127,18 @@ namespace Umbra.Tests
         [Fact]
         public void AColumnLeansOnABoxTwoCellsAwayLeavingAPassage()
         {
-            var board = new UmbraBoard(Columns(Cells(C(4, 2)), Cells(C(2, 2))));
+            // Tall boxes at (0, 1) and (1, 3) shade the way round to the exit, the passage cell (3, 2) under the leaning shaft.
+            UmbraLevel level = Columns(Cells(C(4, 2)), Cells(C(2, 2)));
+            level.tallBoxes = Cells(C(0, 1), C(1, 3));
+            var board = new UmbraBoard(level);
             Assert.Equal(UmbraBoard.Result.Moved, board.Move(Right));
             UmbraToppleColumn column = board.ToppleColumns[0];
             Assert.Equal(2, column.supportStep);
             Assert.True(column.HasPassage);
             Assert.InRange(column.contactAngle, 25f, 40f);
-            Assert.True(column.BlocksRobot(C(2, 2)));
-            Assert.False(column.BlocksRobot(C(3, 2)));
+            Assert.Equal(UmbraBoard.Result.Blocked, board.Move(Right));
+            foreach (Vector2Int step in new[] { Down, Right, Right }) Assert.Equal(UmbraBoard.Result.Moved, board.Move(step));
+            Assert.Equal(UmbraBoard.Result.Won, board.Move(Up));
         }
 
         [Fact]

@@ -7,8 +7,9 @@ using static Umbra.Tests.MenuTests;
 
 namespace Umbra.Tests
 {
-    public class LevelSceneTests
+    public class LevelSceneTests : System.IDisposable
     {
+        public void Dispose() { RemovePrefs(); }
         static void Open(string level) { Start(); SceneManager.LoadScene(level); Player.Frame(); }
         static void Keys(params KeyCode[] keys) { foreach (KeyCode key in keys) { Player.Key(key); Player.Wait(.3f); } }
         static Vector3 Robot() { return Object.FindFirstObjectByType<UmbraRobotWheels>().transform.position; }

@@ -117,8 +117,8 @@ namespace Umbra.Tests
             var board = new UmbraBoard(boxes);
             Assert.Equal('\0', FollowHints(boxes, board));
             Assert.True(board.Won);
-            // Walking round to (2, 1) would win too, but only a toppled column counts.
-            var columns = new UmbraLevel { boxes = new List<Vector2Int> { C(1, 3) }, pillars = new List<Vector2Int>(), columns3 = new List<Vector2Int> { C(2, 2) }, exit = C(2, 1) };
+            // Stepping down to the exit at (1, 1) would win at once, but only a toppled column counts.
+            var columns = new UmbraLevel { boxes = new List<Vector2Int> { C(2, 1), C(1, 3) }, pillars = new List<Vector2Int>(), columns3 = new List<Vector2Int> { C(2, 2) }, exit = C(1, 1) };
             board = new UmbraBoard(columns);
             Assert.Equal('\0', FollowHints(columns, board));
             Assert.True(board.Won);

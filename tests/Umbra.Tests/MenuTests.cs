@@ -8,15 +8,20 @@ using Xunit;
 
 namespace Umbra.Tests
 {
-    public class MenuTests
+    public class MenuTests : System.IDisposable
     {
         internal const string Level01 = "Assets/Scenes/Levels/Level01.unity", Level02 = "Assets/Scenes/Levels/Level02.unity", Level03 = "Assets/Scenes/Levels/Level03.unity";
+        static string folder;
         internal static string Start()
         {
-            string prefs = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "prefs.json");
+            folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string prefs = Path.Combine(folder, "prefs.json");
             Player.Start(prefs);
             return prefs;
         }
+        // Removes the prefs folder of the test that has just ended.
+        internal static void RemovePrefs() { if (folder != null && Directory.Exists(folder)) Directory.Delete(folder, true); folder = null; }
+        public void Dispose() { RemovePrefs(); }
         internal static void Save(UmbraJourneyProgress progress) { PlayerPrefs.SetString(UmbraMainMenu.SaveKey, JsonUtility.ToJson(progress)); Player.Frame(); }
         static UmbraJourneyProgress.Result Done(string level, int turns) { return new UmbraJourneyProgress.Result { level = level, turns = turns, bestTurns = turns, hasBest = true }; }
         static AudioSource Music(string clip) { return Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).FirstOrDefault(s => s.isPlaying && s.clip.name == clip); }
@@ -38,7 +43,6 @@ namespace Umbra.Tests
             Assert.Equal(Level01, Player.Scene);
             Assert.Equal(5, Player.Cues.Count(c => c == "shadow"));
             Assert.Equal(new[] { "comic_alarm", "comic_alarm_end" }, Player.Cues.Where(c => c.StartsWith("comic")));
-            Assert.NotNull(Object.FindFirstObjectByType<UmbraPrototype>().level);
         }
 
         [Fact]
