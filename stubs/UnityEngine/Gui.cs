@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown, MouseUp, MouseDrag, KeyDown, ScrollWheel, Repaint, Layout, Used }
-    public enum KeyCode { None, Escape, Space, Return, LeftArrow, RightArrow, UpArrow, DownArrow, A, D, R, S, W, Z }
+    public enum EventType { MouseDown, MouseUp, MouseDrag, KeyDown, ScrollWheel, Repaint, Used }
+    public enum KeyCode { None, Escape, Space, LeftArrow, RightArrow, UpArrow, DownArrow, A, D, R, S, W, Z }
     public enum TextAnchor { MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5 }
     public enum ScaleMode { StretchToFill }
 
@@ -21,8 +21,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1600;
-        public static int height { get; internal set; } = 900;
+        public static int width { get; } = 1600;
+        public static int height { get; } = 900;
         public static bool fullScreen { get; set; } = true;
     }
 

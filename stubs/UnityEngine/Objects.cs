@@ -201,7 +201,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get { return parentTransform; } set { SetParent(value); } }
+        public Transform parent => parentTransform;
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public void SetParent(Transform value) { SetParent(value, true); }
         public void SetParent(Transform value, bool worldPositionStays)

@@ -6,14 +6,14 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On, ShadowsOnly }
 }
 
 namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 = 4 }
     public enum FilterMode { Point, Bilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
 
     public sealed class Mesh : Object
     {
@@ -23,7 +23,7 @@ namespace UnityEngine
         public Color32[] colors32 = new Color32[0];
         public Bounds bounds { get; private set; }
         public Vector3[] vertices { get { return (Vector3[])vertexArray.Clone(); } set { vertexArray = (Vector3[])value.Clone(); } }
-        public int[] triangles { get { return (int[])triangleArray.Clone(); } set { triangleArray = (int[])value.Clone(); RecalculateBounds(); } }
+        public int[] triangles { set { triangleArray = (int[])value.Clone(); RecalculateBounds(); } }
         public void MarkDynamic() { }
         public void Clear() { vertexArray = normalArray = new Vector3[0]; triangleArray = new int[0]; uv = new Vector2[0]; colors32 = new Color32[0]; }
         public void SetVertices(List<Vector3> list) { vertexArray = list.ToArray(); }

@@ -3,7 +3,7 @@ namespace UnityEngine.UI
 {
     public sealed class CanvasScaler : Behaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution;
         public float matchWidthOrHeight;
@@ -11,7 +11,7 @@ namespace UnityEngine.UI
 
     public sealed class AspectRatioFitter : Behaviour
     {
-        public enum AspectMode { None, FitInParent }
+        public enum AspectMode { FitInParent }
         public AspectMode aspectMode;
         public float aspectRatio;
     }
