@@ -32,6 +32,7 @@ namespace Umbra
                 Shader shader = Resources.Load<Shader>("UmbraRobotEyeShutdown");
                 if (shader == null) continue;
                 bodyIndex = i;
+                if (eyes != null) { eyes.Release(); Object.Destroy(eyes); Object.Destroy(eyeMask); }
                 eyeBase = material.GetTexture("_BaseMap");
                 eyeMask = new Material(shader);
                 eyeMask.SetTexture("_Mask", material.GetTexture("_EmissionMap"));
