@@ -97,8 +97,8 @@ namespace Umbra {
             if (Dead || Won || Mathf.Abs(direction.x) + Mathf.Abs(direction.y) != 1) return Result.Blocked;
             Vector2Int target = Player + direction;
             if (!Inside(target) || Pillars.Contains(target) || DoorClosed(target)) return Result.Blocked;
-            int fallen = ToppleColumns.FindIndex(column => column.Standing && column.origin == target);
-            if (fallen >= 0) return Topple(fallen, direction);
+            int standing = ToppleColumns.FindIndex(column => column.Standing && column.origin == target);
+            if (standing >= 0) return Topple(standing, direction);
             int pushed = ToppleColumns.FindIndex(c => c.SlightTilt && !c.fellIntoVoid && c.origin == target && c.direction == direction);
             if (pushed >= 0) return PushThroughLeaningColumn(pushed, direction);
             if (ToppleColumns.Exists(c => c.BlocksRobot(target) && (!c.Leaning || c.SupportCell != target || !Boxes.Contains(target)))) return Result.Blocked;
@@ -146,51 +146,51 @@ namespace Umbra {
             }
             return true;
         }
-        private struct Ray { public UmbraToppleColumn column; public BoxCollider[] shaft; public float startAngle; }
+        private struct Fall { public UmbraToppleColumn column; public BoxCollider[] shaft; public float startAngle; }
         private struct Best { public float earliest; public int support, height, hitColumn; }
         private void ResolveFall(List<UmbraToppleColumn> next, int index, UmbraToppleColumn column, List<Vector2Int> boxes, float startAngle) {
-            Ray r = new Ray { column = column, startAngle = startAngle };
-            Vector2Int d = r.column.direction;
-            r.column.supportStep = r.column.supportHeight = 0; r.column.contactAngle = 0; r.column.restsOnFallenColumn = false;
+            Fall fall = new Fall { column = column, startAngle = startAngle };
+            Vector2Int d = fall.column.direction;
+            fall.column.supportStep = fall.column.supportHeight = 0; fall.column.contactAngle = 0; fall.column.restsOnFallenColumn = false;
             UmbraKit k = kit != null ? kit : Resources.Load<UmbraKit>("UmbraKit");
-            r.shaft = k.ColumnPrefab(r.column.length).GetComponentsInChildren<BoxCollider>();
+            fall.shaft = k.ColumnPrefab(fall.column.length).GetComponentsInChildren<BoxCollider>();
             Best best;
             while (true) {
                 best = new Best { earliest = 90, support = 0, height = 0, hitColumn = -1 };
-                for (int step = 1; step < r.column.length; step++) {
-                    Vector2Int obstacleCell = r.column.origin + d * step;
+                for (int step = 1; step < fall.column.length; step++) {
+                    Vector2Int obstacleCell = fall.column.origin + d * step;
                     Vector3 position = new Vector3(obstacleCell.x, 0, obstacleCell.y);
                     int box = boxes.IndexOf(obstacleCell);
-                    if (box >= 0) bb(k.BoxPrefab(BoxHeight(box)), position, Quaternion.identity, step, BoxHeight(box));
-                    if (Pillars.Contains(obstacleCell)) bb(k.RuinPrefab(PillarVariant(obstacleCell)), position, Quaternion.identity, step, PillarHeight(obstacleCell));
+                    if (box >= 0) Consider(k.BoxPrefab(BoxHeight(box)), position, Quaternion.identity, step, BoxHeight(box));
+                    if (Pillars.Contains(obstacleCell)) Consider(k.RuinPrefab(PillarVariant(obstacleCell)), position, Quaternion.identity, step, PillarHeight(obstacleCell));
                 }
                 for (int other = 0; other < next.Count; other++) {
                     UmbraToppleColumn obstacle = next[other];
                     if (other == index || obstacle.fellIntoVoid) continue;
-                    Vector2Int delta = obstacle.origin - r.column.origin;
-                    if (delta.sqrMagnitude > (r.column.length + obstacle.length + 1) * (r.column.length + obstacle.length + 1)) continue;
+                    Vector2Int delta = obstacle.origin - fall.column.origin;
+                    if (delta.sqrMagnitude > (fall.column.length + obstacle.length + 1) * (fall.column.length + obstacle.length + 1)) continue;
                     int along = (int)Vector2.Dot(delta, d);
                     // A standing neighbour only counts when it stands in line under this shaft, a fallen one always can
-                    if (obstacle.Standing ? (along <= 0 || along >= r.column.length || delta != d * along) : false) continue;
+                    if (obstacle.Standing && (along <= 0 || along >= fall.column.length || delta != d * along)) continue;
                     Quaternion shaftRotation = obstacle.Rotation();
-                    bb(k.ColumnPrefab(obstacle.length), UmbraContact.Position(obstacle, shaftRotation), shaftRotation, Mathf.Clamp(along, 1, r.column.length), obstacle.length, other);
+                    Consider(k.ColumnPrefab(obstacle.length), UmbraContact.Position(obstacle, shaftRotation), shaftRotation, Mathf.Clamp(along, 1, fall.column.length), obstacle.length, other);
                 }
                 if (best.support == 0) break;
                 if (best.hitColumn < 0 || !next[best.hitColumn].Standing) break;
-                UmbraToppleColumn fallen = next[best.hitColumn]; fallen.direction = d; fallen.chainOrder = r.column.chainOrder + 1;
+                UmbraToppleColumn fallen = next[best.hitColumn]; fallen.direction = d; fallen.chainOrder = fall.column.chainOrder + 1;
                 ResolveFall(next, best.hitColumn, fallen, boxes, 0); // the neighbour falls on, so look for the next obstacle
                 
-                void bb(GameObject prefab, Vector3 position, Quaternion rotation, int step, int h, int other = -1) {
-                    float angle = UmbraContact.FirstAngle(r.column, r.shaft, prefab.GetComponentsInChildren<BoxCollider>(), position, rotation, best.earliest, r.startAngle);
+                void Consider(GameObject prefab, Vector3 position, Quaternion rotation, int step, int height, int other = -1) {
+                    float angle = UmbraContact.FirstAngle(fall.column, fall.shaft, prefab.GetComponentsInChildren<BoxCollider>(), position, rotation, best.earliest, fall.startAngle);
                     if (angle >= best.earliest) return;
-                    best.earliest = angle; best.support = step; best.height = h; best.hitColumn = other;
+                    best.earliest = angle; best.support = step; best.height = height; best.hitColumn = other;
                 }
             }
             if (best.support != 0) {
-                r.column.contactAngle = best.earliest; r.column.supportStep = best.support; r.column.supportHeight = best.height; r.column.restsOnFallenColumn = best.hitColumn >= 0 && !next[best.hitColumn].Standing;
+                fall.column.contactAngle = best.earliest; fall.column.supportStep = best.support; fall.column.supportHeight = best.height; fall.column.restsOnFallenColumn = best.hitColumn >= 0 && !next[best.hitColumn].Standing;
             }
-            r.column.fellIntoVoid = false;
-            next[index] = r.column;
+            fall.column.fellIntoVoid = false;
+            next[index] = fall.column;
         }
         // A leaning column whose support cell has been vacated falls on from
         // its current angle, and anything it then leaves is vacated in turn.
