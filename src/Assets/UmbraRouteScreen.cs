@@ -43,7 +43,7 @@ namespace Umbra
             if (!IsUnlocked(selected)) { error = "Сначала пройдите предыдущие уровни"; return; }
             string path = sequence.levels[selected].scenePath;
             if (!Application.CanStreamedLevelBeLoaded(path)) { error = "Уровень недоступен в сборке"; return; }
-            progress.resumeScene = path; PlayerPrefs.SetString("Umbra.Journey.Results.v1", JsonUtility.ToJson(progress)); PlayerPrefs.Save(); Time.timeScale = 1; SceneManager.LoadScene(path);
+            progress.resumeScene = path; PlayerPrefs.SetString(UmbraMainMenu.SaveKey, JsonUtility.ToJson(progress)); PlayerPrefs.Save(); Time.timeScale = 1; SceneManager.LoadScene(path);
         }
         private void Fill(Rect r, Color c, float radius = 0) { GUI.DrawTexture(r, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, c, 0, radius); }
         private void Outline(Rect r, Color c, float width = 3, float radius = 18) { Fill(r, c, radius); Fill(new Rect(r.x+width,r.y+width,r.width-width*2,r.height-width*2), Back, Mathf.Max(0,radius-width)); }

@@ -111,7 +111,7 @@ namespace Umbra
                 ambienceTarget = 0.035f;
                 Play("level_start", 0.85f);
             }
-            else if (scene.path == "Assets/Scenes/UmbraMainMenu.unity")
+            else if (scene.path == UmbraMainMenu.ScenePath)
             {
                 SetMusic("main_menu", MusicLevel, 1.2f);
                 ambienceTarget = 0.012f;
