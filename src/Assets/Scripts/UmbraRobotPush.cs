@@ -23,10 +23,10 @@ namespace Umbra
                 }
                 float angle = part.name == "Body" && part.parent.name == "Chassis" ? -18 :
                     part.name.StartsWith("UpperArm_") ? 55 : part.name.StartsWith("Forearm_") ? -25 : 0;
-                if (angle == 0 || base.transform.name.StartsWith("RobotWear_07") && part.name.EndsWith("_L")) continue;
+                if (angle == 0 || transform.name.StartsWith("RobotWear_07") && part.name.EndsWith("_L")) continue;
                 bones.Add(part);
                 rest.Add(part.localRotation);
-                axes.Add(part.InverseTransformDirection(base.transform.right).normalized);
+                axes.Add(part.InverseTransformDirection(transform.right).normalized);
                 angles.Add(angle);
             }
         }
@@ -38,7 +38,7 @@ namespace Umbra
             for (int i = 0; i < bones.Count; i++)
                 bones[i].localRotation = rest[i] * Quaternion.AngleAxis(angles[i] * pose, axes[i]);
             if (chassis != null) chassis.localPosition = chassisRest +
-                chassis.parent.InverseTransformVector(-base.transform.forward * (.08f * pose));
+                chassis.parent.InverseTransformVector(-transform.forward * (.08f * pose));
         }
     }
 }

@@ -17,8 +17,8 @@ namespace Umbra
             {
                 if (!wheel.name.StartsWith("Wheel_")) continue;
                 wheels.Add(wheel); rest.Add(wheel.localRotation);
-                axes.Add(wheel.InverseTransformDirection(-base.transform.right).normalized);
-                radius = Mathf.Max(.01f, Vector3.Dot(wheel.position - base.transform.position, base.transform.up) - .012f);
+                axes.Add(wheel.InverseTransformDirection(-transform.right).normalized);
+                radius = Mathf.Max(.01f, Vector3.Dot(wheel.position - transform.position, transform.up) - .012f);
             }
         }
 
