@@ -123,9 +123,8 @@ namespace Umbra
             soundedPanels = 0;
             foreach (var image in pageImages)
             {
-                var component = image as Component;      // RawImage is also a Behaviour.
-                component.gameObject.SetActive(false);
-                Destroy(component.gameObject);
+                image.gameObject.SetActive(false);
+                Destroy(image.gameObject);
             }
             pageImages.Clear();
             foreach (var panel in Pages[pageIndex])
