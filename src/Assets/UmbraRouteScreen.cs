@@ -65,8 +65,8 @@ namespace Umbra
             if(!lines.TryGetValue(key,out Texture2D texture))
             {
                 texture=new Texture2D(w,h,TextureFormat.RGBA32,false){filterMode=FilterMode.Bilinear,wrapMode=TextureWrapMode.Clamp}; lines[key]=texture;
-                Color[] pixels=new Color[w*h]; Vector2 points=new Vector2(delta.x<0?-delta.x:0,delta.y<0?-delta.y:0)+Vector2.one*radius;
-                for(int y=0;y<h;y++) for(int x=0;x<w;x++){Vector2 p=new Vector2(x+.5f,h-y-.5f)-points;float t=delta.sqrMagnitude>0?Mathf.Clamp01(Vector2.Dot(p,delta)/delta.sqrMagnitude):0;pixels[y*w+x]=new Color(1,1,1,Mathf.Clamp01(width/2+.5f-(p-delta*t).magnitude));}
+                Color[] pixels=new Color[w*h]; Vector2 start=new Vector2(delta.x<0?-delta.x:0,delta.y<0?-delta.y:0)+Vector2.one*radius;
+                for(int y=0;y<h;y++) for(int x=0;x<w;x++){Vector2 p=new Vector2(x+.5f,h-y-.5f)-start;float t=delta.sqrMagnitude>0?Mathf.Clamp01(Vector2.Dot(p,delta)/delta.sqrMagnitude):0;pixels[y*w+x]=new Color(1,1,1,Mathf.Clamp01(width/2+.5f-(p-delta*t).magnitude));}
                 texture.SetPixels(pixels); texture.Apply();
             }
             Color old=GUI.color; GUI.color=color; GUI.DrawTexture(new Rect(Mathf.Min(a.x,b.x)-radius,Mathf.Min(a.y,b.y)-radius,w,h),texture); GUI.color=old;
@@ -89,12 +89,12 @@ namespace Umbra
             GUI.BeginGroup(band);
             for(int i=0;i<Count;i++){float x=150+i*Spacing-scroll; if(x<-275||x>1755)continue;float y=135;
                 if(i<Count-1){Line(new Vector2(x,y),new Vector2(x+105,y),Muted);Line(new Vector2(x+105,y),new Vector2(x+140,y+17),Muted);Line(new Vector2(x+140,y+17),new Vector2(x+175,y),Muted);Line(new Vector2(x+175,y),new Vector2(x+Spacing,y),Muted);}
-                bool current=i==selected,done2=Result(i)!=null,open=IsUnlocked(i); float size=current?185:150; Rect circle=new Rect(x-size/2,y-size/2,size,size);
+                bool current=i==selected,completed=Result(i)!=null,open=IsUnlocked(i); float size=current?185:150; Rect circle=new Rect(x-size/2,y-size/2,size,size);
                 if(current)Outline(new Rect(circle.x-10,circle.y-10,size+20,size+20),Cyan,3,28);
-                Outline(circle,!open?new Color(.27f,.33f,.42f):(current||done2?Cyan:Muted),current?4:3,20);
-                Label(new Rect(circle.x,circle.y+15,size,size-30),(i+1).ToString("00"),current?65:57,!open?Muted:(done2&&!current?Cyan:Color.white),TextAnchor.MiddleCenter);
-                if(!open){Rect @lock=new Rect(circle.xMax-45,circle.yMax-36,24,19);Outline(new Rect(@lock.x+5,@lock.y-12,14,19),Muted,3,7);Fill(@lock,Muted,3);Fill(new Rect(@lock.x+10,@lock.y+6,4,8),Back,1);}
-                else if(done2){Vector2 ck=new Vector2(circle.xMax-48,circle.yMax-29);Line(ck,ck+new Vector2(10,10),Cyan,5);Line(ck+new Vector2(10,10),ck+new Vector2(28,-11),Cyan,5);}
+                Outline(circle,!open?new Color(.27f,.33f,.42f):(current||completed?Cyan:Muted),current?4:3,20);
+                Label(new Rect(circle.x,circle.y+15,size,size-30),(i+1).ToString("00"),current?65:57,!open?Muted:(completed&&!current?Cyan:Color.white),TextAnchor.MiddleCenter);
+                if(!open){Rect padlock=new Rect(circle.xMax-45,circle.yMax-36,24,19);Outline(new Rect(padlock.x+5,padlock.y-12,14,19),Muted,3,7);Fill(padlock,Muted,3);Fill(new Rect(padlock.x+10,padlock.y+6,4,8),Back,1);}
+                else if(completed){Vector2 tick=new Vector2(circle.xMax-48,circle.yMax-29);Line(tick,tick+new Vector2(10,10),Cyan,5);Line(tick+new Vector2(10,10),tick+new Vector2(28,-11),Cyan,5);}
             }
             GUI.EndGroup();
             if(Count>0){UmbraJourneyProgress.Result current=Result(selected);

@@ -34,7 +34,7 @@ namespace Umbra
             GetComponent<MeshRenderer>().SetPropertyBlock(block);
             var vertices = new List<Vector3>(); var indices = new List<int>();
             const int Margin = 18;
-            int Stride = board.Columns + 2 * Margin + 1;
+            int stride = board.Columns + 2 * Margin + 1;
             for (int z = -Margin; z <= board.Rows + Margin; z++)
                 for (int x = -Margin; x <= board.Columns + Margin; x++)
                 {
@@ -47,7 +47,7 @@ namespace Umbra
                     if (x != board.Columns + Margin && z != board.Rows + Margin)
                     {
                         int i = vertices.Count - 1;
-                        indices.AddRange(new[] { i, i + Stride, i + Stride + 1, i, i + Stride + 1, i + 1 });
+                        indices.AddRange(new[] { i, i + stride, i + stride + 1, i, i + stride + 1, i + 1 });
                     }
                 }
             if (mesh == null) mesh = new Mesh { name = "Lunar ground", hideFlags = HideFlags.DontSave };

@@ -96,7 +96,7 @@ namespace Umbra
                     List<Vector2> cell = Clip(hull,0,x-.48f,true); cell=Clip(cell,0,x+.48f,false);
                     cell=Clip(cell,1,z-.48f,true); cell=Clip(cell,1,z+.48f,false);
                     int first=vertices.Count;
-                    foreach(Vector2 v2 in cell){vertices.Add(new Vector3(v2.x,-.082f,v2.y));normals.Add(Vector3.up);}
+                    foreach(Vector2 point in cell){vertices.Add(new Vector3(point.x,-.082f,point.y));normals.Add(Vector3.up);}
                     for(int t=1;t<cell.Count-1;t++){triangles.Add(first);triangles.Add(first+t+1);triangles.Add(first+t);}
                 }
         }

@@ -30,13 +30,13 @@ namespace Umbra
                 Node node = queue.Dequeue();
                 for (int i = 0; i < Directions.Length; i++)
                 {
-                    int tile = node.waited ? i : (i + 4) % 5;
-                    if (tile == 4 && level.disableWait) continue;
-                    Vector2Int step = Directions[tile], next = node.cell + step;
+                    int action = node.waited ? i : (i + 4) % 5;
+                    if (action == 4 && level.disableWait) continue;
+                    Vector2Int step = Directions[action], next = node.cell + step;
                     int nextTurn = (node.turn + 1) % 8;
                     if (!level.HasFloor(next)) continue;
                     var boxes = new List<Vector2Int>(node.boxes);
-                    if (tile != 4 && boxes.Contains(next))
+                    if (action != 4 && boxes.Contains(next))
                     {
                         Vector2Int end = next; var hit = new List<int>();
                         while (boxes.Contains(end)) { hit.Add(boxes.IndexOf(end)); end += step; }
@@ -44,8 +44,8 @@ namespace Umbra
                         foreach (int h in hit) boxes[h] += step;
                     }
                     if (!board.Shaded(next, boxes, (nextTurn / 2 + level.sunPhase) % 4)) continue;
-                    char first = node.first == 0 ? Actions[tile] : node.first;
-                    bool waited = node.waited || tile == 4;
+                    char first = node.first == 0 ? Actions[action] : node.first;
+                    bool waited = node.waited || action == 4;
                     if (next == level.exit)
                     {
                         if (waited) return first;
