@@ -87,7 +87,7 @@ namespace Umbra
             if(e.type==EventType.MouseDrag && dragging){scroll=Mathf.Clamp(dragScroll-(e.mousePosition.x-dragStart.x),0,MaxScroll);e.Use();}
             if(e.type==EventType.MouseUp && dragging){ if(Vector2.Distance(dragStart,e.mousePosition)<8&&band.Contains(e.mousePosition)){int i=Mathf.RoundToInt((e.mousePosition.x-band.x+scroll-150)/Spacing); if(i>=0&&i<Count&&Mathf.Abs(e.mousePosition.x-band.x+scroll-(150+i*Spacing))<95)selected=i;} dragging=false;e.Use();}
             GUI.BeginGroup(band);
-            for(int i=0;i<Count;i++){float x=150+i*Spacing-scroll; if(x<-275||x>1755)continue;float y=135;
+            for(int i=0;i<Count;i++){float x=150+i*Spacing-scroll; if(x<-Spacing||x>ViewWidth+Spacing)continue;float y=135;
                 if(i<Count-1){Line(new Vector2(x,y),new Vector2(x+105,y),Muted);Line(new Vector2(x+105,y),new Vector2(x+140,y+17),Muted);Line(new Vector2(x+140,y+17),new Vector2(x+175,y),Muted);Line(new Vector2(x+175,y),new Vector2(x+Spacing,y),Muted);}
                 bool current=i==selected,completed=Result(i)!=null,open=IsUnlocked(i); float size=current?185:150; Rect circle=new Rect(x-size/2,y-size/2,size,size);
                 if(current)Outline(new Rect(circle.x-10,circle.y-10,size+20,size+20),Cyan,3,28);
